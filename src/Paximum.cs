@@ -59,6 +59,7 @@ namespace HotelSources
             #endregion
             try
             {
+                traceid = pSearchRequest.TraceId;
                 //Getting Credetials
                 if (getCredentials(pSearchRequest.AgentSupplierMapping))
                 {               
@@ -71,7 +72,7 @@ namespace HotelSources
                     // response for this trace, or when a hotel reference is given; a meal-type
                     // filter, or a repeat call whose response is already cached, is answered from
                     // the cached response by Search_Filter.
-                    if ((string.IsNullOrEmpty(_searchRequest.Request.MealType) && !Audit.IsExist("Paximum/Search/RS_" + traceid, "")) || _searchRequest.Request.HotelRef != null)
+                    if ((string.IsNullOrEmpty(_searchRequest.Request.MealType) && !Audit.IsExist("Paximum/Search/RS_" + traceid, "json")) || _searchRequest.Request.HotelRef != null)
                     {
                         string searchRQ = string.Empty;
                         string searchRS = string.Empty;
@@ -241,10 +242,9 @@ namespace HotelSources
                     int SupplierCount = 0;
                     int ParseCount = 0;
 
-                    // When the cached text is read here, GetSearchRS wraps it in HotelResults only
-                    // if no meal type is set, so the file layout must match whichever form the
-                    // filter expects.
-                    responseRS = Core.Audit.FetchHotelXml("Paximum/Search/RS_" + traceid, "");
+                    // The cached text already carries the HotelResults wrapper, so GetSearchRS
+                    // reads it as it is.
+                    responseRS = Core.Audit.FetchHotelXml("Paximum/Search/RS_" + traceid, "json");
                     GetSearchRS(responseRS, ref response, ref SupplierCount, ref ParseCount);
 
                     #endregion
@@ -273,6 +273,7 @@ namespace HotelSources
             #region Local Variable
             string responseXml = string.Empty;
             #endregion
+            traceid = pSearchRequest.TraceId;
             if (getCredentials(pSearchRequest.AgentSupplierMapping))
             {
                 #region Supplier Room
@@ -390,14 +391,12 @@ namespace HotelSources
                 // holds rows.
                 if (!(TempHotelList != null && TempHotelList.Tables.Count != 0 && TempHotelList.Tables[0].Rows.Count > 0))
                 {
-                    HotelStaticData objHS = new HotelStaticData();
-                    objHS.HotelSource = HotelSource.Paximum;
-                    TempHotelList = objHS.GetTempHotelList();
+                    TempHotelList = GetTempHotelList();
                 }
 
-                // Responses are wrapped here only when no meal type is set; for a filtered search
-                // the cached text must already carry the HotelResults wrapper.
-                if (string.IsNullOrEmpty(_searchRequest.Request.MealType))
+                // A raw supplier response is wrapped here; the cached text already carries the
+                // HotelResults wrapper.
+                if (!searchRS.StartsWith("{\"HotelResults\":"))
                     searchRS = "{\"HotelResults\":[" + searchRS + "]}";
                 JavaScriptSerializer jsonSerializer;
 
@@ -748,12 +747,12 @@ namespace HotelSources
                                         int q = 0;
                                         foreach (Cancellationpolicy penality in Room.cancellationPolicies)
                                         {
+                                            objCancelPenalty = new CancelPenaltyType();
                                             objCancelPenalty.AmountPercent = new AmountPercentType();
                                             objCancelPenalty.AmountPercent.BasisType = AmountPercentTypeBasisType.Nights;
-                                            // The penalty amount is not converted here, unlike the
-                                            // room price below it and the penalties in
-                                            // CheckRatesRS.
-                                            objCancelPenalty.AmountPercent.Amount = Math.Round(Convert.ToDecimal(penality.fee.amount), 2);
+                                            // The penalty amount is converted like the room price
+                                            // below it and the penalties in CheckRatesRS.
+                                            objCancelPenalty.AmountPercent.Amount = Math.Round(Convert.ToDecimal(penality.fee.amount) * ConversionRate, 2);
 
 
 
@@ -1136,8 +1135,7 @@ namespace HotelSources
                     HotelBookingRQ.Append("\"title\": \"" + JsonText(BookRequest.Rooms[k].Childs[m].Title) + "\",");
                     HotelBookingRQ.Append("\"name\": \"" + JsonText(BookRequest.Rooms[k].Childs[m].FirstName) + "\",");
                     HotelBookingRQ.Append("\"surname\": \"" + JsonText(BookRequest.Rooms[k].Childs[m].LastName) + "\",");
-                    // The string appended after the formatted date makes birthDate malformed.
-                    HotelBookingRQ.Append("\"birthDate\": \"" + dob.AddYears(Convert.ToInt32(BookRequest.Rooms[k].Childs[m].Age)).ToString("yyyy-MM-ddTmm:ssZ") + "2013-05-21T00:00:00Z\",");
+                    HotelBookingRQ.Append("\"birthDate\": \"" + dob.AddYears(-Convert.ToInt32(BookRequest.Rooms[k].Childs[m].Age)).ToString("yyyy-MM-dd") + "T00:00:00Z\",");
                     HotelBookingRQ.Append("\"isLead\": false,");
                     HotelBookingRQ.Append("\"email\": \"" + JsonText(BookRequest.EmailId) + "\", ");
                     HotelBookingRQ.Append("\"phone\": \"" + "5550100000" + "\",");//Mandatory
@@ -1318,8 +1316,8 @@ namespace HotelSources
             #endregion
 
             StringBuilder cancelRequest = new StringBuilder();
-            // The cancel call uses the stored traceid, because CancelRequest.TraceId is never
-            // copied into it here.
+            // The request's trace id names the saved files.
+            traceid = CancelRequest.TraceId;
             cancelRequest.Append("{\"bookingId\":\"" + JsonText(CancelRequest.SupplierRef) + "\"}");
             Audit.SaveXml("Paximum/Cancel/RQ_" + traceid, cancelRequest.ToString(), "json");
 
