@@ -13,11 +13,11 @@ su postgres -c "psql -q" <<'SQL'
 Select 'Create Role backend Login Password ''backend''' Where Not Exists (Select From pg_roles Where rolname = 'backend') \gexec
 Select 'Create Database backend Owner backend' Where Not Exists (Select From pg_database Where datname = 'backend') \gexec
 SQL
-PGPASSWORD=backend psql -q -h 127.0.0.1 -U backend -d backend -f db/schema.sql -f stubs/static_rows.sql
+PGPASSWORD=backend PGOPTIONS='-c client_min_messages=warning' psql -q -h 127.0.0.1 -U backend -d backend -f db/schema.sql -f stubs/static_rows.sql
 
 pkill -f PaximumStub.exe || true
 pkill -f fastcgi-mono-server4 || true
-[ -f .run/nginx.pid ] && kill "$(cat .run/nginx.pid)" 2>/dev/null || true
+pkill -f '/.run/nginx.conf' || true
 sleep 1
 nohup mono stubs/PaximumStub/out/PaximumStub.exe 8091 stubs/PaximumStub/catalogue.json > .run/stub.log 2>&1 &
 nohup fastcgi-mono-server4 /applications=/:"$root/web" /socket=tcp:127.0.0.1:9000 > .run/fastcgi.log 2>&1 &
