@@ -47,7 +47,8 @@ http {
 CONF
 nginx -c "$root/.run/nginx.conf"
 for i in $(seq 60); do
-    curl -s -o /dev/null -X POST "http://127.0.0.1:8080/engine.axd" && break
+    # The handler answers 404 to a request that names no operation; nginx answers 502 until Mono is up.
+    [ "$(curl -s -o /dev/null -w '%{http_code}' -X POST "http://127.0.0.1:8080/engine.axd")" = 404 ] && break
     sleep 1
 done
 echo "The back end answers at http://127.0.0.1:8080/engine.axd?op=Search (POST the XML request)"
