@@ -59,12 +59,11 @@ namespace HotelSources
             #endregion
             try
             {
-                traceid = pSearchRequest.TraceId;
+                _searchRequest = pSearchRequest;
+                traceid = _searchRequest.TraceId;
                 //Getting Credetials
                 if (getCredentials(pSearchRequest.AgentSupplierMapping))
                 {               
-                    _searchRequest = pSearchRequest;
-                    traceid = _searchRequest.TraceId;
                     //Supplier Search
                     int SupplierCount = 0;
                     int ParseCount = 0;
@@ -273,14 +272,13 @@ namespace HotelSources
             #region Local Variable
             string responseXml = string.Empty;
             #endregion
-            traceid = pSearchRequest.TraceId;
+            _searchRequest = pSearchRequest;
+            traceid = _searchRequest.TraceId;
             if (getCredentials(pSearchRequest.AgentSupplierMapping))
             {
                 #region Supplier Room
                 string searchRQ = string.Empty;
                 string searchRS = string.Empty;
-                _searchRequest = pSearchRequest;
-                traceid = _searchRequest.TraceId;
                 try
                 {
                     // A cached search response is reused for the room list; the supplier is
