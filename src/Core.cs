@@ -6,7 +6,6 @@ using System.IO;
 using System.Text;
 using System.Web;
 using System.Web.Caching;
-using System.Web.Hosting;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Npgsql;
@@ -25,7 +24,8 @@ namespace Core
             get
             {
                 string folder = ConfigurationManager.AppSettings["LogFolder"];
-                return folder.StartsWith("~") ? HostingEnvironment.MapPath(folder) : folder;
+                // Under the application's folder, which a worker thread with no request finds too.
+                return folder.StartsWith("~") ? Path.Combine(HttpRuntime.AppDomainAppPath, folder.Substring(2)) : folder;
             }
         }
 

@@ -28,11 +28,11 @@ namespace HotelSources
         /// <summary>
         /// _userName Represents the Username to be used to authenticate Request for Web service
         /// </summary>
-        public static string _userName = string.Empty;
+        public string _userName = string.Empty;
         /// <summary>
         /// _password Represents the Password to be used to authenticate Request for Web service
         /// </summary>
-        public static string _password = string.Empty;
+        public string _password = string.Empty;
         /// <summary>
         /// API Action Api Url
         /// </summary>
@@ -87,31 +87,34 @@ namespace HotelSources
                                 response_multi.HotelStays = new List<HotelStay>();
                                 response_multi.Filter = response.Filter;
 
-                                // The parallel bodies share RequestXml, ResponseXml, searchRS,
-                                // SupplierCount, ParseCount and response_multi with no locking, so
-                                // the string concatenations and list additions can interleave
-                                // between cities.
+                                // Each city has its own response; the shared RequestXml,
+                                // ResponseXml, SupplierCount, ParseCount and response_multi are
+                                // changed by one city at a time.
                                 Parallel.ForEach(pSearchRequest.Request.HotelCity.PaximumCode.Split(new char[] { ',' }), delegate (string CityCode)
                                 {
                                     string cityRQ = GetSearchRQ(CityCode);
+                                    string cityRS = string.Empty;
 
-                                    if (GetSupplierRS(cityRQ, "search/hotels", ref searchRS))
+                                    if (GetSupplierRS(cityRQ, "search/hotels", ref cityRS))
 
                                     {
 
                                         // Requests and responses are joined with commas so they
                                         // can later be wrapped as JSON arrays under HotelRequests
                                         // and HotelResults.
-                                        RequestXml = RequestXml + (string.IsNullOrEmpty(RequestXml) ? "" : ",") + cityRQ;
-                                        ResponseXml = ResponseXml + (string.IsNullOrEmpty(ResponseXml) ? "" : ",") + searchRS;
-                                        GetSearchRS(searchRS, ref response_multi, ref SupplierCount, ref ParseCount);
+                                        lock (response_multi)
+                                        {
+                                            RequestXml = RequestXml + (string.IsNullOrEmpty(RequestXml) ? "" : ",") + cityRQ;
+                                            ResponseXml = ResponseXml + (string.IsNullOrEmpty(ResponseXml) ? "" : ",") + cityRS;
+                                            GetSearchRS(cityRS, ref response_multi, ref SupplierCount, ref ParseCount);
+                                        }
                                     }
                                     else
                                     {
                                         Audit.SaveXml("Paximum/Search/RQ_" + CityCode + traceid, cityRQ, "json");
-                                        Audit.SaveXml("Paximum/Search/RS_" + CityCode + traceid, searchRS, "json");
+                                        Audit.SaveXml("Paximum/Search/RS_" + CityCode + traceid, cityRS, "json");
                                         Audit.Add(traceid, EventType.SuppHotelSearch.ToString(),
-                                    "supplier interation failed", string.Empty, "Paximum", false, cityRQ, searchRS, 0, 0);
+                                    "supplier interation failed", string.Empty, "Paximum", false, cityRQ, cityRS, 0, 0);
                                     }
                                 });
                                 if (response_multi != null && response_multi.HotelStays != null && response_multi.HotelStays.Count > 0)
@@ -132,10 +135,7 @@ namespace HotelSources
                             }
                             else
                             {
-                                // With a hotel reference set and a single city, searchRQ stays
-                                // empty and that empty body is still posted below.
-                                if (_searchRequest.Request.HotelRef == null)
-                                    searchRQ = GetSearchRQ();
+                                searchRQ = GetSearchRQ();
                                 Audit.SaveXml("Paximum/Search/RQ_" + traceid, searchRQ, "json");
                             }
                         }
@@ -200,7 +200,9 @@ namespace HotelSources
             DataSet dsTempHotelList = new DataSet();
             if (WCFCache.Current[HotelSource.Paximum] == null)
             {
-                string tempHotelStaticDataPath = HostingEnvironment.MapPath("~/StaticData/Temp/HotelMapping/" + HotelSource.Paximum.ToString() + ".xml");
+                // The application's folder, not MapPath, which finds no request on the multi-city
+                // search's worker threads.
+                string tempHotelStaticDataPath = Path.Combine(HttpRuntime.AppDomainAppPath, "StaticData/Temp/HotelMapping/" + HotelSource.Paximum.ToString() + ".xml");
                 if (!File.Exists(tempHotelStaticDataPath))
                 {
                     // The query takes rows for this source and also every row whose country code
@@ -595,9 +597,9 @@ namespace HotelSources
 
 
                                 objHotelRoomRS.HotelCode = htl.id;
-                                // Only the first static row is used; an empty table makes Rows[0]
-                                // throw, and the error is returned as the serialized response.
-                                if (TempProductList.Tables[0] != null)
+                                // Only the first static row is used; a hotel with no static row
+                                // keeps the supplier's data.
+                                if (TempProductList.Tables[0].Rows.Count > 0)
                                 {
                                     if (TempProductList.Tables[0].Rows[0]["OtherImages"] != DBNull.Value)
                                     {
@@ -904,7 +906,7 @@ namespace HotelSources
                     if (string.IsNullOrEmpty(CheckRatesRequest.GeneralInfo.RequestedCurrency))
                         ConversionRate = CheckRatesRequest.CurrencyConversion.Where(x => x.FromCurrency == "GBP").FirstOrDefault().CurrentConversionFactor;
                     if (preBook.price.amount.ToString() != null)
-                        objCheckRatesRS.TotalAmount = Math.Round((Convert.ToDecimal(preBook.price.amount)), 2).ToString();
+                        objCheckRatesRS.TotalAmount = Math.Round((Convert.ToDecimal(preBook.price.amount) * ConversionRate), 2).ToString();
 
                     if (preBook.notes != null)
                     {
@@ -1171,8 +1173,8 @@ namespace HotelSources
             for (int i = 0; i < BookRequest.Rooms.Length; i++)
             {
                 // Each booking room takes the first unused check-rate room whose traveller count
-                // matches its adult count; when none matches, the null result throws.
-                Room obCheckRatesRS1 = checkAvialble.rooms.Where(x => x.travellers.Length == BookRequest.Rooms[i].Adults.Length && !Roomid.Contains(x.id)).FirstOrDefault();
+                // matches its adults and children; when none matches, the null result throws.
+                Room obCheckRatesRS1 = checkAvialble.rooms.Where(x => x.travellers.Length == BookRequest.Rooms[i].Adults.Length + BookRequest.Rooms[i].Childs.Length && !Roomid.Contains(x.id)).FirstOrDefault();
                 Roomid.Add(obCheckRatesRS1.id);
                 s = 0;
                 HotelBookingRQ.Append(j == 1 ? "{" : ",{");
@@ -1319,7 +1321,7 @@ namespace HotelSources
             cancelRequest.Append("{\"bookingId\":\"" + JsonText(CancelRequest.SupplierRef) + "\"}");
             Audit.SaveXml("Paximum/Cancel/RQ_" + traceid, cancelRequest.ToString(), "json");
 
-            if (GetSupplierRS(cancelRequest.ToString(), "booking/cancel", ref bookingRS))
+            if (getCredentials(CancelRequest.AgentSupplierMapping) && GetSupplierRS(cancelRequest.ToString(), "booking/cancel", ref bookingRS))
             {
                 Audit.SaveXml("Paximum/Cancel/RS_" + traceid, bookingRS, "json");
                 if (System.Convert.ToString(ConfigurationManager.AppSettings["IsSaveBookingLogs"]) == "1")
@@ -1377,6 +1379,8 @@ namespace HotelSources
             StringBuilder cancelRequest = new StringBuilder();
             string cancelRS = string.Empty;
             string bookingRS = string.Empty;
+            traceid = CancelRequest.TraceId;
+            getCredentials(CancelRequest.AgentSupplierMapping);
 
             cancelRequest.Append("<?xml version='1.0' encoding='utf-8'?>");
             cancelRequest.Append("<PreCancelRequest>");
@@ -1493,6 +1497,7 @@ namespace HotelSources
                 {
                     Stream respStream = errResp.GetResponseStream();
                     pSearchRS = new StreamReader(respStream).ReadToEnd();
+                    errResp.Close();
                 }
                 else
                     pSearchRS = ex.Message;

@@ -1,6 +1,7 @@
 // Stand-in for the Paximum supplier API, which can't be reached here: a small HttpListener server on
 // 127.0.0.1 that answers the endpoints the adapter posts to, computing every answer from the request
-// and the hotel catalogue file. It checks no token. Usage: PaximumStub.exe PORT catalogue.json
+// and the hotel catalogue file. A booking answers only to the bearer token that placed it.
+// Usage: PaximumStub.exe PORT catalogue.json
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,6 +18,7 @@ class PaximumStub
     static Dictionary<string, object> Catalogue;
     static readonly Dictionary<string, Dictionary<string, object>> Offers = new Dictionary<string, Dictionary<string, object>>();
     static readonly Dictionary<string, Dictionary<string, object>> Bookings = new Dictionary<string, Dictionary<string, object>>();
+    static readonly Dictionary<string, string> Buyers = new Dictionary<string, string>();
     static int Counter;
 
     static void Main(string[] args)
@@ -34,7 +36,7 @@ class PaximumStub
             string answer;
             try
             {
-                answer = Answer(context.Request.Url.AbsolutePath.Substring(4), body);
+                answer = Answer(context.Request.Url.AbsolutePath.Substring(4), body, context.Request.Headers["Authorization"]);
             }
             catch (Exception ex)
             {
@@ -49,18 +51,18 @@ class PaximumStub
         }
     }
 
-    static string Answer(string endPoint, string body)
+    static string Answer(string endPoint, string body, string token)
     {
         if (endPoint == "booking/cancel" && body.TrimStart().StartsWith("<"))
-            return PreCancel(XDocument.Parse(body).Root.Element("BookingReference").Value);
+            return PreCancel(XDocument.Parse(body).Root.Element("BookingReference").Value, token);
         Dictionary<string, object> request = (Dictionary<string, object>)Json.DeserializeObject(body);
         switch (endPoint)
         {
             case "search/hotels": return Json.Serialize(Search(request));
             case "search/checkAvailability": return Json.Serialize(CheckAvailability(request));
-            case "booking/placeOrder": return Json.Serialize(PlaceOrder(request));
-            case "booking/cancel": return Json.Serialize(Cancel(Booking(request["bookingId"])));
-            case "booking/GetBuyerBooking": return Json.Serialize(new { booking = Booking(request["bookingId"]) });
+            case "booking/placeOrder": return Json.Serialize(PlaceOrder(request, token));
+            case "booking/cancel": return Json.Serialize(Cancel(Booking(request["bookingId"], token)));
+            case "booking/GetBuyerBooking": return Json.Serialize(new { booking = Booking(request["bookingId"], token) });
         }
         throw new Exception("Unknown endpoint " + endPoint);
     }
@@ -88,7 +90,7 @@ class PaximumStub
                         { "id", "OF" + (++Counter) }, { "board", board.Key }, { "boardId", board.Key.Substring(0, 1) },
                         { "price", new { amount, currency } },
                         { "rooms", rooms.Select((r, i) => new Dictionary<string, object> { { "id", "RM" + Counter + "-" + (i + 1) }, { "type", roomType["type"] },
-                            { "adults", ((Dictionary<string, object>)r)["adults"] } }).ToArray() },
+                            { "adults", ((Dictionary<string, object>)r)["adults"] }, { "childrenAges", ((Dictionary<string, object>)r)["childrenAges"] } }).ToArray() },
                         { "cancellationPolicies", Policies(checkin, amount / nights, amount, currency) }
                     };
                     Offers[(string)offer["id"]] = offer;
@@ -126,12 +128,12 @@ class PaximumStub
             isAvailable = true, price = offer["price"], notes = new[] { "Check-in from 14:00." }, cancellationPolicies = offer["cancellationPolicies"],
             rooms = ((Dictionary<string, object>[])offer["rooms"]).Select(r => new
             {
-                id = r["id"], type = r["type"], travellers = Enumerable.Range(0, Convert.ToInt32(r["adults"])).Select(i => new { type = "adult" }).ToArray()
+                id = r["id"], type = r["type"], travellers = Enumerable.Repeat("adult", Convert.ToInt32(r["adults"])).Concat(((object[])r["childrenAges"]).Select(a => "child")).Select(t => new { type = t }).ToArray()
             }).ToArray()
         };
     }
 
-    static object PlaceOrder(Dictionary<string, object> request)
+    static object PlaceOrder(Dictionary<string, object> request, string token)
     {
         Dictionary<string, Dictionary<string, object>> travellers = ((object[])request["travellers"]).Cast<Dictionary<string, object>>().ToDictionary(t => (string)t["travellerNo"]);
         foreach (Dictionary<string, object> traveller in travellers.Values)
@@ -158,13 +160,14 @@ class PaximumStub
             { "travellers", travellers.Values.ToArray() }, { "rooms", hotelBooking["rooms"] }, { "cancellationPolicies", offer["cancellationPolicies"] }
         };
         Bookings[(string)booking["id"]] = booking;
+        Buyers[(string)booking["id"]] = token;
         return new { bookings = new[] { booking } };
     }
 
-    static Dictionary<string, object> Booking(object id)
+    static Dictionary<string, object> Booking(object id, string token)
     {
         Dictionary<string, object> booking;
-        if (!Bookings.TryGetValue((string)id, out booking))
+        if (!Bookings.TryGetValue((string)id, out booking) || Buyers[(string)id] != token)
             throw new Exception("Unknown booking " + id);
         return booking;
     }
@@ -178,10 +181,10 @@ class PaximumStub
     }
 
     // The cost of cancelling today is the highest fee whose date has come.
-    static string PreCancel(string reference)
+    static string PreCancel(string reference, string token)
     {
         Dictionary<string, object> booking;
-        bool found = Bookings.TryGetValue(reference, out booking);
+        bool found = Bookings.TryGetValue(reference, out booking) && Buyers[reference] == token;
         decimal cost = !found ? 0 : ((object[])booking["cancellationPolicies"]).Cast<Dictionary<string, object>>()
             .Where(p => Date(p["afterDate"]) <= DateTime.Today).Select(p => Convert.ToDecimal(((Dictionary<string, object>)p["fee"])["amount"])).DefaultIfEmpty(0m).Max();
         return new XElement("PreCancelResponse",

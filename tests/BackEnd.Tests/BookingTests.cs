@@ -83,12 +83,33 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void WithNoRequestedCurrencyRoomPricesAndPenaltiesTakeTheGbpFactor()
+        public void WithNoRequestedCurrencyRoomPricesPenaltiesAndRechecksTakeTheGbpFactor()
         {
-            RoomsType roomOnly = Price(Start.NewTrace(), "", DateTime.Today.AddDays(40)).RoomTypes[0];
+            string trace = Start.NewTrace();
+            DateTime checkin = DateTime.Today.AddDays(40);
+            RoomsType roomOnly = Price(trace, "", checkin).RoomTypes[0];
 
             Assert.Equal(720.00m, roomOnly.TotalPrice);
             Assert.Equal(new[] { 240.00m, 720.00m }, roomOnly.CancelPolicies.CancelPenalties.Select(p => p.AmountPercent.Amount));
+
+            CheckRatesRQ request = CheckRates(trace, roomOnly.RoomTypeCode, checkin);
+            request.GeneralInfo.RequestedCurrency = "";
+            request.CurrencyConversion = Start.Search(trace, "2001", "", checkin).CurrencyConversion;
+            HotelBookRS rates = Common.Deserialize<HotelBookRS>(Start.Post("CheckRates", request));
+            Assert.Equal(720.00m, Convert.ToDecimal(rates.TotalAmount));
+            HotelRoomRS cached = Common.Deserialize<HotelRoomRS>(File.ReadAllText(Path.Combine(Start.WebRoot, "App_Data/Logs/Rooms/ParseRS_" + trace + "_Paximum.xml")));
+            Assert.Equal(720.00m, cached.RoomTypes[0].TotalPrice);
+        }
+
+        [Fact]
+        public void AHotelWithNoStaticRowIsPricedFromTheSuppliersData()
+        {
+            HotelSearchRQ search = Start.Search(Start.NewTrace(), "4001", "EUR", DateTime.Today.AddDays(40));
+            Start.Post("Search", search);
+
+            HotelRoomRS rooms = Common.Deserialize<HotelRoomRS>(Start.Post("Price", search, "&hotel=0|40001"));
+            Assert.Equal("Supplier text for Abbey Rooms.", rooms.HotelDescription);
+            Assert.Equal(483.00m, rooms.RoomTypes.Single().TotalPrice);
         }
 
         [Fact]

@@ -13,18 +13,31 @@ namespace BackEnd.Tests
             return new HotelCancelRQRS { TraceId = trace, SupplierRef = supplierRef, FileBookingId = "FB-" + trace, AgentSupplierMapping = Start.Pxm() };
         }
 
+        /// <summary>
+        /// A search by another agent, with another token, between the booking and the call that follows.
+        /// </summary>
+        static void AnotherAgentSearches()
+        {
+            HotelSearchRQ search = Start.Search(Start.NewTrace(), "2001", "EUR", DateTime.Today.AddDays(40));
+            search.AgentSupplierMapping[0].UserName = "token-2";
+            Start.Post("Search", search);
+        }
+
         [Fact]
         public void PreCancelQuotesTodaysCostOfCancelling()
         {
             // Check-in in five days: the first night's fee applies from today.
             string supplierRef = BookingTests.Booked(Start.NewTrace(), DateTime.Today.AddDays(5)).SupplierRef;
+            AnotherAgentSearches();
+            string trace = Start.NewTrace();
 
-            HotelCancelRQRS quote = Common.Deserialize<HotelCancelRQRS>(Start.Post("PreCancel", Request(Start.NewTrace(), supplierRef)));
+            HotelCancelRQRS quote = Common.Deserialize<HotelCancelRQRS>(Start.Post("PreCancel", Request(trace, supplierRef)));
 
             Assert.Equal("Confirmed", quote.CancelStatus);
             Assert.Equal("218.50", quote.CancellationCharge);
             Assert.Equal("CT-" + supplierRef + "-" + DateTime.Today.ToString("yyyyMMdd"), quote.TraceId);
             Assert.Equal(supplierRef, quote.SupplierRef);
+            Assert.True(File.Exists(Path.Combine(Start.WebRoot, "App_Data/Logs/Paximum/Cancel/PreRS_" + trace + ".json")));
         }
 
         [Fact]
@@ -41,6 +54,7 @@ namespace BackEnd.Tests
         public void CancelConfirmsOnceAndKeepsItsFilesUnderTheRequestTrace()
         {
             string supplierRef = BookingTests.Booked(Start.NewTrace(), DateTime.Today.AddDays(40)).SupplierRef;
+            AnotherAgentSearches();
             string trace = Start.NewTrace();
 
             HotelCancelRQRS cancel = Common.Deserialize<HotelCancelRQRS>(Start.Post("Cancel", Request(trace, supplierRef)));

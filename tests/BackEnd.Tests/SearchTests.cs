@@ -45,7 +45,8 @@ namespace BackEnd.Tests
         [Fact]
         public void SeveralCitiesComeBackInOneResponse()
         {
-            HotelSearchRS response = Search(Start.Search(Start.NewTrace(), "2001,3001", "EUR", Checkin));
+            // City 9999 has no hotels.
+            HotelSearchRS response = Search(Start.Search(Start.NewTrace(), "2001,3001,9999", "EUR", Checkin));
 
             Assert.Equal(new[] { "0|10001", "0|10002", "0|20001" }, response.HotelStays.Select(h => h.BasicPropertyInfo.HotelCode).OrderBy(c => c));
         }
@@ -68,6 +69,12 @@ namespace BackEnd.Tests
             Assert.Equal(first.HotelStays.Select(h => h.BasicPropertyInfo.HotelCode + h.TotalAmount), again.HotelStays.Select(h => h.BasicPropertyInfo.HotelCode + h.TotalAmount));
 
             Assert.Single(Start.Log(trace).Split('\n'), l => l.Contains("\tSuppHotelSearch\t"));
+
+            // A hotel reference asks the supplier again.
+            request.Request.HotelRef = "10001";
+            HotelSearchRS referenced = Search(request);
+            Assert.Equal(first.HotelStays.Select(h => h.BasicPropertyInfo.HotelCode), referenced.HotelStays.Select(h => h.BasicPropertyInfo.HotelCode));
+            Assert.Equal(2, Start.Log(trace).Split('\n').Count(l => l.Contains("\tSuppHotelSearch\tSuccess\t")));
         }
 
         [Fact]
