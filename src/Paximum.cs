@@ -563,7 +563,7 @@ namespace HotelSources
                 List<RoomsType> objRoomlists = null;
                 List<RoomsType> PreferedRoomlist = new List<RoomsType>();
                 BasicAmenity objroomamenity = new BasicAmenity();
-                string seassion = string.Empty;
+                string roomOtherFacilities = string.Empty;
                 Image objImage = new Image();
 
                 objHotelRoomRS.EchoToken = _searchRequest.EchoToken;
@@ -622,7 +622,7 @@ namespace HotelSources
                                     #region Hotel Facilities
                                     if (TempProductList.Tables[1] != null)
                                     {
-                                        string otherFacitilties = string.Empty;
+                                        string otherFacilities = string.Empty;
                                         BasicAmenity BasicAmenity = new BasicAmenity();
                                         string seasson = string.Empty;
                                         objHotelRoomRS.Facilities = new List<HotelFacilities>();
@@ -633,7 +633,7 @@ namespace HotelSources
                                             // everything else becomes a hotel facility, and
                                             // distances get their unit added.
                                             if (drow["SectionName"].ToString().ToUpper().Contains("ROOM FACILITIES") && string.IsNullOrEmpty(drow["Value"].ToString() == "true" ? string.Empty : drow["Value"].ToString()))
-                                                otherFacitilties += (!string.IsNullOrEmpty(otherFacitilties) ? "|" : "") + Convert.ToString(drow["FacilityName"]);
+                                                otherFacilities += (!string.IsNullOrEmpty(otherFacilities) ? "|" : "") + Convert.ToString(drow["FacilityName"]);
 
                                             else
                                                 objHotelRoomRS.Facilities.Add(new HotelFacilities()
@@ -644,10 +644,10 @@ namespace HotelSources
                                                 });
                                         }
                                         objroomamenity = new BasicAmenity();
-                                        if (otherFacitilties != "")
+                                        if (otherFacilities != "")
                                         {
-                                            HotelBookingEngine.FilterHotelAmenity.FilterRoomAmenities(otherFacitilties, ref objroomamenity);
-                                            seassion = otherFacitilties;
+                                            HotelBookingEngine.FilterHotelAmenity.FilterRoomAmenities(otherFacilities, ref objroomamenity);
+                                            roomOtherFacilities = otherFacilities;
                                         }
                                     }
                                     #endregion
@@ -745,18 +745,18 @@ namespace HotelSources
                                         List<CancelPenaltyType> objCancelPenaltyType = new List<CancelPenaltyType>();
                                         CancelPenaltyType objCancelPenalty = new CancelPenaltyType();
                                         int q = 0;
-                                        foreach (Cancellationpolicy penality in Room.cancellationPolicies)
+                                        foreach (Cancellationpolicy policy in Room.cancellationPolicies)
                                         {
                                             objCancelPenalty = new CancelPenaltyType();
                                             objCancelPenalty.AmountPercent = new AmountPercentType();
                                             objCancelPenalty.AmountPercent.BasisType = AmountPercentTypeBasisType.Nights;
                                             // The penalty amount is converted like the room price
                                             // below it and the penalties in CheckRatesRS.
-                                            objCancelPenalty.AmountPercent.Amount = Math.Round(Convert.ToDecimal(penality.fee.amount) * ConversionRate, 2);
+                                            objCancelPenalty.AmountPercent.Amount = Math.Round(Convert.ToDecimal(policy.fee.amount) * ConversionRate, 2);
 
 
 
-                                            CancelPolicy.getCancelPolicyDeadLine(ref objCancelPenalty, _searchRequest.Agent, Convert.ToDateTime(penality.afterDate), Convert.ToDateTime(_searchRequest.Request.StayDateRange.End), traceid, "Paximum", ref objCancelPenaltyType);
+                                            CancelPolicy.getCancelPolicyDeadLine(ref objCancelPenalty, _searchRequest.Agent, Convert.ToDateTime(policy.afterDate), Convert.ToDateTime(_searchRequest.Request.StayDateRange.End), traceid, "Paximum", ref objCancelPenaltyType);
                                             q++;
                                         }
                                         objCancellationPolicies.CancelPenalties = objCancelPenaltyType.ToArray();
@@ -765,7 +765,7 @@ namespace HotelSources
                                         roomtype.CheckCNX = true;
                                     roomtype.CancelPolicies = objCancellationPolicies;
                                     roomtype.RoomAmenities = objroomamenity;
-                                    roomtype.OtherFacilities = seassion;
+                                    roomtype.OtherFacilities = roomOtherFacilities;
                                 
                                     // Conversion is applied once, after the offer price has been
                                     // summed.
@@ -922,18 +922,18 @@ namespace HotelSources
                     CancelPenaltyType objCancelPenalty = new CancelPenaltyType();
                     if (preBook.cancellationPolicies != null && preBook.cancellationPolicies.Count() > 0)
                     {
-                        CancelPenaltyType penality = new CancelPenaltyType();
-                        foreach (var Penality in preBook.cancellationPolicies)
+                        CancelPenaltyType penalty = new CancelPenaltyType();
+                        foreach (var policy in preBook.cancellationPolicies)
                         {
-                            penality = new CancelPenaltyType();
+                            penalty = new CancelPenaltyType();
                             if (string.IsNullOrEmpty(supplierdeadline))
-                                supplierdeadline = Penality.afterDate.ToString();
-                            penality.AmountPercent = new AmountPercentType();
+                                supplierdeadline = policy.afterDate.ToString();
+                            penalty.AmountPercent = new AmountPercentType();
                             // Penalty amounts are converted here, and their deadlines are worked
                             // out against the check-in date.
-                            penality.AmountPercent.Amount = Math.Round(Convert.ToDecimal(Penality.fee.amount) * ConversionRate, 2);
-                            penality.AmountPercent.BasisType = AmountPercentTypeBasisType.Nights;
-                            CancelPolicy.getCancelPolicyDeadLine(ref penality, CheckRatesRequest.Agent, Convert.ToDateTime(Penality.afterDate), CheckRatesRequest.StayDateRange.Start, traceid, "Paximum", ref objCancelPenaltyType);
+                            penalty.AmountPercent.Amount = Math.Round(Convert.ToDecimal(policy.fee.amount) * ConversionRate, 2);
+                            penalty.AmountPercent.BasisType = AmountPercentTypeBasisType.Nights;
+                            CancelPolicy.getCancelPolicyDeadLine(ref penalty, CheckRatesRequest.Agent, Convert.ToDateTime(policy.afterDate), CheckRatesRequest.StayDateRange.Start, traceid, "Paximum", ref objCancelPenaltyType);
                         }
                     }
                     if (objCancelPenaltyType != null && objCancelPenaltyType.Count() > 0)
@@ -949,24 +949,24 @@ namespace HotelSources
                     {
                         try
                         {
-                            string dbrailsRQDetails = Core.Audit.FetchHotelXml("Rooms/ParseRS_" + traceid + "_" + HotelSource.Paximum.ToString(), "");
-                            HotelRoomRS objHotelRoomRS1 = Common.Deserialize<HotelRoomRS>(dbrailsRQDetails);
-                            for (int i = 0; i < objHotelRoomRS1.RoomTypes.Count(); i++)
+                            string cachedRoomsXml = Core.Audit.FetchHotelXml("Rooms/ParseRS_" + traceid + "_" + HotelSource.Paximum.ToString(), "");
+                            HotelRoomRS objHotelRoomRS = Common.Deserialize<HotelRoomRS>(cachedRoomsXml);
+                            for (int i = 0; i < objHotelRoomRS.RoomTypes.Count(); i++)
                             {
-                                if (CheckRatesRequest.Accommodation.RoomTypeCode == objHotelRoomRS1.RoomTypes[i].RoomTypeCode)
+                                if (CheckRatesRequest.Accommodation.RoomTypeCode == objHotelRoomRS.RoomTypes[i].RoomTypeCode)
                                 {
-                                    objHotelRoomRS1.RoomTypes[i].CancelPolicies = objCancellationPolicies;
+                                    objHotelRoomRS.RoomTypes[i].CancelPolicies = objCancellationPolicies;
                                     // The rechecked total is compared as text with the total
                                     // encoded in the room code; when they differ the cached room
                                     // takes the new price.
                                     if (objCheckRatesRS.TotalAmount != EncryptDecryptData.Decode(CheckRatesRequest.Accommodation.RoomTypeCode.Split('|')[CheckRatesRequest.Accommodation.RoomTypeCode.Split('|').Length - 1]).Split('|')[0])
                                     {
-                                        objHotelRoomRS1.RoomTypes[i].TotalPrice = Math.Round(Convert.ToDecimal(objCheckRatesRS.TotalAmount), 2);
+                                        objHotelRoomRS.RoomTypes[i].TotalPrice = Math.Round(Convert.ToDecimal(objCheckRatesRS.TotalAmount), 2);
                                     }
                                     break;
                                 }
                             }
-                            objHotelRoomRS1.RoomTypes = objHotelRoomRS1.RoomTypes.Select(c =>
+                            objHotelRoomRS.RoomTypes = objHotelRoomRS.RoomTypes.Select(c =>
                             {
                                 // In the chosen room's code, the "supplierdeadline" placeholder is
                                 // replaced by the first penalty's date, or by today's date when
@@ -979,7 +979,7 @@ namespace HotelSources
 
                             // The UTF-16 XML declaration is stripped before the room list is
                             // cached again.
-                            Audit.SaveXml("Rooms/ParseRS_" + traceid + "_" + HotelSource.Paximum.ToString(), Common.Serialize(objHotelRoomRS1).Replace("<?xml version=\"1.0\" encoding=\"utf-16\"?>", ""), "");
+                            Audit.SaveXml("Rooms/ParseRS_" + traceid + "_" + HotelSource.Paximum.ToString(), Common.Serialize(objHotelRoomRS).Replace("<?xml version=\"1.0\" encoding=\"utf-16\"?>", ""), "");
                         }
                         catch (Exception Ex)
                         {
@@ -1083,9 +1083,9 @@ namespace HotelSources
 
             jsonSerializer = new JavaScriptSerializer();
             jsonSerializer.MaxJsonLength = int.MaxValue;
-            CheckAvailibility checkAvialble = jsonSerializer.Deserialize<CheckAvailibility>(CheckRateXml);
+            CheckAvailibility checkAvailability = jsonSerializer.Deserialize<CheckAvailibility>(CheckRateXml);
             StringBuilder HotelBookingRQ = new StringBuilder();
-            string roomIDs = string.Empty;
+            string travellerIds = string.Empty;
             #endregion
             #region Generated
             HotelBookingRQ.Append("{");
@@ -1103,7 +1103,7 @@ namespace HotelSources
                 {
                     HotelBookingRQ.Append(cnt == 1 ? "{" : ",{");
                     string guid = Guid.NewGuid().ToString();
-                    roomIDs += (string.IsNullOrEmpty(roomIDs) ? "" : ",") + "\"" + guid + "\"";
+                    travellerIds += (string.IsNullOrEmpty(travellerIds) ? "" : ",") + "\"" + guid + "\"";
                     HotelBookingRQ.Append("\"travellerNo\": \"" + guid + "\",");
                     HotelBookingRQ.Append("\"type\": \"adult\",");
                     HotelBookingRQ.Append("\"title\": \"" + JsonText(BookRequest.Rooms[k].Adults[l].Title) + "\",");
@@ -1128,7 +1128,7 @@ namespace HotelSources
                     DateTime dob = new DateTime();
                     dob = DateTime.Now;
                     string guid = Guid.NewGuid().ToString();
-                    roomIDs += (string.IsNullOrEmpty(roomIDs) ? "" : ",") + "\"" + guid + "\"";
+                    travellerIds += (string.IsNullOrEmpty(travellerIds) ? "" : ",") + "\"" + guid + "\"";
                     HotelBookingRQ.Append(cnt == 1 ? "{" : ",{");
                     HotelBookingRQ.Append("\"travellerNo\": \"" + guid + "\",");
                     HotelBookingRQ.Append("\"type\": \"child\",");
@@ -1148,7 +1148,7 @@ namespace HotelSources
                 cnt = cnt + 1;
                 // Traveller GUIDs are grouped per room with "^" so room i in the booking gets the
                 // ids from group i.
-                roomIDs += "^";
+                travellerIds += "^";
             }
 
 
@@ -1167,27 +1167,27 @@ namespace HotelSources
             #region Rooms
             HotelBookingRQ.Append("\"rooms\": [");
             int j = 1, s = 0;
-            List<string> Roomid = new List<string>();
-            List<string> rIds = new List<string>();
-            rIds = roomIDs.Split('^').ToList();
+            List<string> usedRoomIds = new List<string>();
+            List<string> roomTravellerIds = new List<string>();
+            roomTravellerIds = travellerIds.Split('^').ToList();
             for (int i = 0; i < BookRequest.Rooms.Length; i++)
             {
                 // Each booking room takes the first unused check-rate room whose traveller count
                 // matches its adults and children; when none matches, the null result throws.
-                Room obCheckRatesRS1 = checkAvialble.rooms.Where(x => x.travellers.Length == BookRequest.Rooms[i].Adults.Length + BookRequest.Rooms[i].Childs.Length && !Roomid.Contains(x.id)).FirstOrDefault();
-                Roomid.Add(obCheckRatesRS1.id);
+                Room checkRateRoom = checkAvailability.rooms.Where(x => x.travellers.Length == BookRequest.Rooms[i].Adults.Length + BookRequest.Rooms[i].Childs.Length && !usedRoomIds.Contains(x.id)).FirstOrDefault();
+                usedRoomIds.Add(checkRateRoom.id);
                 s = 0;
                 HotelBookingRQ.Append(j == 1 ? "{" : ",{");
-                HotelBookingRQ.Append("\"roomId\": \"" + obCheckRatesRS1.id + "\", ");
+                HotelBookingRQ.Append("\"roomId\": \"" + checkRateRoom.id + "\", ");
                 HotelBookingRQ.Append("\"travellers\": [");
-                for (int k1 = 0; k1 < rIds[i].Split(',').Length; k1++)
+                for (int k1 = 0; k1 < roomTravellerIds[i].Split(',').Length; k1++)
                 {
-                    if (rIds[i].Split(',')[k1] != null && rIds[i].Split(',')[k1] != "")
+                    if (roomTravellerIds[i].Split(',')[k1] != null && roomTravellerIds[i].Split(',')[k1] != "")
                     {
-                        if (!rIds[i].Split(',')[k1].Contains(","))
+                        if (!roomTravellerIds[i].Split(',')[k1].Contains(","))
                         {
                             HotelBookingRQ.Append(s == 0 ? "" : ",");
-                            HotelBookingRQ.Append((rIds[i].Split(',')[k1]).Trim().Replace(",", "") ?? "");
+                            HotelBookingRQ.Append((roomTravellerIds[i].Split(',')[k1]).Trim().Replace(",", "") ?? "");
                             s = s + 1;
                         }
                     }
@@ -1254,16 +1254,16 @@ namespace HotelSources
                                 {
                                     List<CancelPenaltyType> objCancelPenaltyTypeFull = new List<CancelPenaltyType>();
                                     int i = 0;
-                                    foreach (Cancellationpolicy penality in book.cancellationPolicies)
+                                    foreach (Cancellationpolicy policy in book.cancellationPolicies)
                                     {
                                         objCancelPenalty = new CancelPenaltyType();
                                         objAmountPercentType = new AmountPercentType();
 
                                         CancelPenaltyType penalty = new CancelPenaltyType();
                                         penalty.AmountPercent = new AmountPercentType();
-                                        penalty.AmountPercent.Amount = Math.Round(Convert.ToDecimal(penality.fee.amount)*ConversionRate, 2);
+                                        penalty.AmountPercent.Amount = Math.Round(Convert.ToDecimal(policy.fee.amount)*ConversionRate, 2);
                                         penalty.AmountPercent.BasisType = AmountPercentTypeBasisType.Nights;
-                                        CancelPolicy.getCancelPolicyDeadLine(ref penalty, BookingRQ.Agent, penality.permittedDate, BookingRQ.StayDateRange.End, traceid, "Paximum", ref objCancelPenaltyTypeFull);
+                                        CancelPolicy.getCancelPolicyDeadLine(ref penalty, BookingRQ.Agent, policy.permittedDate, BookingRQ.StayDateRange.End, traceid, "Paximum", ref objCancelPenaltyTypeFull);
 
                                         i++;
                                     }
