@@ -9,7 +9,6 @@ using System.Net.Cache;
 using System.Xml;
 using HotelBookingEngine;
 using System.Web;
-using System.Web.Hosting;
 using System.IO;
 using System.Xml.Serialization;
 using System.Xml.Schema;
@@ -102,7 +101,7 @@ namespace HotelSources
                                         // Requests and responses are joined with commas so they
                                         // can later be wrapped as JSON arrays under HotelRequests
                                         // and HotelResults.
-                                        lock (response_multi)
+                                        lock (response_multi.HotelStays)
                                         {
                                             RequestXml = RequestXml + (string.IsNullOrEmpty(RequestXml) ? "" : ",") + cityRQ;
                                             ResponseXml = ResponseXml + (string.IsNullOrEmpty(ResponseXml) ? "" : ",") + cityRS;
@@ -384,7 +383,6 @@ namespace HotelSources
 
         private void GetSearchRS(string searchRS, ref HotelSearchRS response, ref int SupplierCount, ref int ParseCount)
         {
-            string responseXml = string.Empty;
             try
             {
                 // The static hotel list is loaded once per instance and reused while it still
@@ -404,7 +402,7 @@ namespace HotelSources
                 jsonSerializer.MaxJsonLength = int.MaxValue;
 
                 // SOAP envelope fragments are removed before the text is parsed as JSON.
-                Rootobject Searchresult = jsonSerializer.Deserialize<Rootobject>(searchRS.ToString().Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Body>", "").Replace("</soap:Body></soap:Envelope>", "").ToString());
+                Rootobject Searchresult = jsonSerializer.Deserialize<Rootobject>(searchRS.Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Body>", "").Replace("</soap:Body></soap:Envelope>", ""));
                 if (Searchresult.HotelResults != null)
                 {
                     // With no requested currency, prices are treated as GBP and multiplied by the
@@ -413,8 +411,6 @@ namespace HotelSources
                     if (string.IsNullOrEmpty(_searchRequest.GeneralInfo.RequestedCurrency))
                         ConversionRate = _searchRequest.CurrencyConversion.Where(x => x.FromCurrency == "GBP").FirstOrDefault().CurrentConversionFactor;
                     HotelStay objHotelStay;
-
-                    List<string> foundtypes = new List<string>();
 
                     foreach (var hotelresult in Searchresult.HotelResults)
                     {
@@ -475,7 +471,6 @@ namespace HotelSources
                             #region Min Room Rate
                             if (true)
                             {
-                                decimal minPrice = 0;
                                 string amount = string.Empty;
                                 string MealType = string.Empty;
                                 decimal RoomMinPrice = 0;
@@ -550,33 +545,21 @@ namespace HotelSources
             {
                 #region variable
                 // hotelId is "0|supplierId|meals"; part 1 picks the hotel from the cached results.
-                string[] Id = hotelId.Split('|');
-                string htlClist = string.Empty;
-                if (hotelId.Split('|').Count() > 2)
-                {
-                    htlClist = (!string.IsNullOrEmpty(hotelId.Split('|')[2]) ? hotelId.Split('|')[2] : "");
-                }
-                string StarRating = string.Empty;
-                string Roomsid = string.Empty;
+                string[] hotelCodeParts = hotelId.Split('|');
                 HotelRoomRS objHotelRoomRS = new HotelRoomRS();
-                List<RoomsType> objRoomlist = new List<RoomsType>();
                 List<RoomsType> objRoomlists = null;
-                List<RoomsType> PreferedRoomlist = new List<RoomsType>();
                 BasicAmenity objroomamenity = new BasicAmenity();
                 string roomOtherFacilities = string.Empty;
-                Image objImage = new Image();
 
                 objHotelRoomRS.EchoToken = _searchRequest.EchoToken;
                 objHotelRoomRS.TransactionIdentifier = traceid;
                 objHotelRoomRS.TimeStamp = DateTime.Now;
                 objHotelRoomRS.SourceId = Convert.ToInt16(HotelSource.Paximum);
                 #endregion
-                HotelBookingEngine.Request nRQ = _searchRequest.Request;
                 JavaScriptSerializer jsonSerializer = new JavaScriptSerializer();
-                jsonSerializer = new JavaScriptSerializer();
                 jsonSerializer.MaxJsonLength = int.MaxValue;
 
-                Rootobject Searchresult = jsonSerializer.Deserialize<Rootobject>(pPriceRS.ToString().Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Body>", "").Replace("</soap:Body></soap:Envelope>", "").ToString());
+                Rootobject Searchresult = jsonSerializer.Deserialize<Rootobject>(pPriceRS.Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Body>", "").Replace("</soap:Body></soap:Envelope>", ""));
                 if (Searchresult.HotelResults != null)
                 {
                     if(string.IsNullOrEmpty(_searchRequest.GeneralInfo.RequestedCurrency))
@@ -586,7 +569,7 @@ namespace HotelSources
                         foreach (Hotel htl in hotels.hotels)
                         {
                         
-                            if (hotelId.Split('|')[1] == htl.id)
+                            if (hotelCodeParts[1] == htl.id)
                             {
                                 DataSet TempProductList = new DataSet();
                                 HotelStaticData objHS = new HotelStaticData();
@@ -623,8 +606,6 @@ namespace HotelSources
                                     if (TempProductList.Tables[1] != null)
                                     {
                                         string otherFacilities = string.Empty;
-                                        BasicAmenity BasicAmenity = new BasicAmenity();
-                                        string seasson = string.Empty;
                                         objHotelRoomRS.Facilities = new List<HotelFacilities>();
                                         foreach (DataRow drow in TempProductList.Tables[1].Rows)
                                         {
@@ -698,13 +679,10 @@ namespace HotelSources
                                 foreach (Offer Room in htl.offers)
                                 {
                                     roomtype = new RoomsType();
-                                    string boardBasisCode = string.Empty;
-                                    string Rooms = string.Empty, RatePlanCode = string.Empty, BoardBasisCode = string.Empty, BoardDescription = string.Empty;
+                                    string Rooms = string.Empty;
                                     roomtype.Status = "CheckRates";
                                     roomtype.CheckCNX = true;
                                     roomtype.CheckRatesMandatory = false;
-                                    if (!string.IsNullOrEmpty(Room.boardId))
-                                        boardBasisCode = Room.boardId;
                                     foreach (var rooms in Room.rooms)
                                     {
                                         // Supplier room ids are joined with "^", in step with room
@@ -737,14 +715,11 @@ namespace HotelSources
                                     CancelPenaltiesType objCancellationPolicies = new CancelPenaltiesType();
 
 
-                                    string supplierdeadline = string.Empty;
-
                                     if (Room.cancellationPolicies.Count() > 0)
                                     {
 
                                         List<CancelPenaltyType> objCancelPenaltyType = new List<CancelPenaltyType>();
                                         CancelPenaltyType objCancelPenalty = new CancelPenaltyType();
-                                        int q = 0;
                                         foreach (Cancellationpolicy policy in Room.cancellationPolicies)
                                         {
                                             objCancelPenalty = new CancelPenaltyType();
@@ -757,7 +732,6 @@ namespace HotelSources
 
 
                                             CancelPolicy.getCancelPolicyDeadLine(ref objCancelPenalty, _searchRequest.Agent, Convert.ToDateTime(policy.afterDate), Convert.ToDateTime(_searchRequest.Request.StayDateRange.End), traceid, "Paximum", ref objCancelPenaltyType);
-                                            q++;
                                         }
                                         objCancellationPolicies.CancelPenalties = objCancelPenaltyType.ToArray();
                                     }
@@ -919,7 +893,6 @@ namespace HotelSources
                     CancelPenaltiesType objCancellationPolicies = new CancelPenaltiesType();
                     string supplierdeadline = string.Empty;
                     List<CancelPenaltyType> objCancelPenaltyType = new List<CancelPenaltyType>();
-                    CancelPenaltyType objCancelPenalty = new CancelPenaltyType();
                     if (preBook.cancellationPolicies != null && preBook.cancellationPolicies.Count() > 0)
                     {
                         CancelPenaltyType penalty = new CancelPenaltyType();
@@ -1125,8 +1098,7 @@ namespace HotelSources
 
                 for (int m = 0; m < BookRequest.Rooms[k].Childs.Length; m++)
                 {
-                    DateTime dob = new DateTime();
-                    dob = DateTime.Now;
+                    DateTime dob = DateTime.Now;
                     string guid = Guid.NewGuid().ToString();
                     travellerIds += (string.IsNullOrEmpty(travellerIds) ? "" : ",") + "\"" + guid + "\"";
                     HotelBookingRQ.Append(cnt == 1 ? "{" : ",{");
@@ -1247,25 +1219,17 @@ namespace HotelSources
                                 CancelPenaltiesType objCancellationPolicies = new CancelPenaltiesType();
 
                                 List<CancelPenaltyType> objCancelPenaltyType = new List<CancelPenaltyType>();
-                                CancelPenaltyType objCancelPenalty = new CancelPenaltyType();
-                                AmountPercentType objAmountPercentType = new AmountPercentType();
 
                                 if (book.cancellationPolicies != null && book.cancellationPolicies.Count() > 0)
                                 {
                                     List<CancelPenaltyType> objCancelPenaltyTypeFull = new List<CancelPenaltyType>();
-                                    int i = 0;
                                     foreach (Cancellationpolicy policy in book.cancellationPolicies)
                                     {
-                                        objCancelPenalty = new CancelPenaltyType();
-                                        objAmountPercentType = new AmountPercentType();
-
                                         CancelPenaltyType penalty = new CancelPenaltyType();
                                         penalty.AmountPercent = new AmountPercentType();
                                         penalty.AmountPercent.Amount = Math.Round(Convert.ToDecimal(policy.fee.amount)*ConversionRate, 2);
                                         penalty.AmountPercent.BasisType = AmountPercentTypeBasisType.Nights;
                                         CancelPolicy.getCancelPolicyDeadLine(ref penalty, BookingRQ.Agent, policy.permittedDate, BookingRQ.StayDateRange.End, traceid, "Paximum", ref objCancelPenaltyTypeFull);
-
-                                        i++;
                                     }
                                     objCancellationPolicies.CancelPenalties = objCancelPenaltyTypeFull.ToArray();
                                 }
@@ -1435,7 +1399,7 @@ namespace HotelSources
             string bookingRS = string.Empty;
             cancelRequest.Append("{\"bookingId\":\"" + JsonText(CancelRequest.SupplierRef) + "\"}");
             GetSupplierRS(cancelRequest.ToString(), "booking/GetBuyerBooking", ref bookingRS);
-            return bookingRS.ToString();
+            return bookingRS;
         }
 
         private string HotelInfo(string code)
@@ -1538,10 +1502,9 @@ namespace HotelSources
 
         private string GetInfo(string total, string currency, string supplierdeadline)
         {
-            string info = string.Empty;
             // The pipe-joined amount, currency and deadline are encoded and become the final part
             // of RoomTypeCode.
-            info = total + "|" + currency + "|" + supplierdeadline ;
+            string info = total + "|" + currency + "|" + supplierdeadline ;
             return EncryptDecryptData.Encode(info);
         }
     }
